@@ -1,0 +1,6 @@
+/// <summary>
+/// Relies entirely on Projectile behaviour.
+/// </summary>
+public class BurstProjectile : Projectile
+{
+}
