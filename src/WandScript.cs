@@ -82,9 +82,7 @@ public class WandScript : ItemScript
                 if(photonView && PhotonNetwork.IsConnected)
                 {
                     PhotonDebugger.IncrementNumberOfMessages("pickup wand");
-                    // AllBuffered also runs this on the sender and replays it for late joiners;
-                    // InitializeWand then runs a second time on the sender.
-                    photonView.RPC("PickUpWand", RpcTarget.AllBuffered, col.gameObject.GetComponent<PlayerBase>().photonView.Owner.ActorNumber, photonView.ViewID);
+                    photonView.RPC("PickUpWand", RpcTarget.OthersBuffered, col.gameObject.GetComponent<PlayerBase>().photonView.Owner.ActorNumber, photonView.ViewID);
                 }
             }
         }
@@ -419,14 +417,13 @@ public class WandScript : ItemScript
         wand.aura1 = transform.GetChild(0);
         var main1 = wand.aura1.GetComponent<ParticleSystem>().main;
         main1.startColor = wand.aura1Color;
-        // Only the highest aura slot is set: with 3 auras, aura2 is not assigned here.
-        if (auras == 2)
+        if (auras >= 2)
         {
             wand.aura2 = transform.GetChild(1);
             var main2 = wand.aura2.GetComponent<ParticleSystem>().main;
             main2.startColor = wand.aura2Color;
         }
-        else if (auras == 3)
+        if (auras == 3)
         {
             wand.aura3 = transform.GetChild(2);
             var main3 = wand.aura3.GetComponent<ParticleSystem>().main;
@@ -435,8 +432,8 @@ public class WandScript : ItemScript
     }
 
     /// <summary>
-    /// Called on every client for every wand through AllBuffered; the ID test below makes only the
-    /// picked wand react.
+    /// Called on the other clients through OthersBuffered; the ID test below makes only the picked
+    /// wand react.
     /// </summary>
     [PunRPC]
     public void PickUpWand(int ownerID, int wandID)

@@ -1,0 +1,117 @@
+// The start: does the engine's part. It loads the island scene, runs the frame loop at 50 frames a
+// second, plays an input script and prints what the game logs and a status line each second.
+//   dotnet run --project example -- [--seconds N] [--input FILE] [--players N] [--seed N]
+// Input script: one line each, "<seconds> <command> <arguments>", # starts a comment.
+//   press KEY | release KEY | tap KEY       keys by Unity's KeyCode names (W, Space, Mouse0, Alpha2 ...)
+//   axis NAME VALUE                          Mouse X, Mouse Y or Mouse ScrollWheel, kept until set again
+//   click X Y                                the mouse moves to the screen point and clicks
+//   props ACTOR KEY VALUE                    online: a remote player's custom property changes
+//   rpc ACTOR VIEW METHOD ARGS...            online: an RPC from a remote player to a view (vectors x,y,z; arrays a;b)
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using ExitGames.Client.Photon;
+using Photon.Pun;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    const float FrameTime = 0.02f;
+
+    public static int Main(string[] args)
+    {
+        float seconds = 120;
+        int players = 1;
+        int? seed = null;
+        string inputFile = null;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            switch (args[i])
+            {
+                case "--seconds": seconds = float.Parse(args[i + 1], CultureInfo.InvariantCulture); break;
+                case "--input": inputFile = args[i + 1]; break;
+                case "--players": players = int.Parse(args[i + 1]); break;
+                case "--seed": seed = int.Parse(args[i + 1]); break;
+                default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+            }
+        }
+        var script = new Queue<(float at, string[] words)>(inputFile == null ? Enumerable.Empty<(float, string[])>() :
+            File.ReadAllLines(inputFile).Select(l => l.Split('#')[0].Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                .Where(w => w.Length > 1).Select(w => (float.Parse(w[0], CultureInfo.InvariantCulture), w.Skip(1).ToArray())).OrderBy(l => l.Item1));
+
+        if (players > 1)
+        {
+            PhotonNetwork.JoinRoom(players);
+            // The launcher readies every player for the match before the island loads.
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "loading", false }, { "remaining", true } });
+            for (int actor = 2; actor <= players; actor++)
+                PhotonNetwork.SetPlayerProperties(actor, new Hashtable { { "loading", false }, { "remaining", true } });
+        }
+        IslandScene scene = Island.Load(true, players > 1 ? seed ?? Environment.TickCount % 100000 : (int?)null);
+
+        var taps = new List<KeyCode>();
+        bool remotesArrived = players == 1;
+        for (int frame = 1; frame * FrameTime <= seconds + 1e-4f; frame++)
+        {
+            float now = frame * FrameTime;
+            foreach (KeyCode key in taps) Input.Release(key);
+            taps.Clear();
+            while (script.Count > 0 && script.Peek().at <= now) Apply(script.Dequeue().words, taps);
+
+            Engine.Step(FrameTime);
+
+            PlayerBase local = PlayerBase.GetLocalPlayer();
+            if (!remotesArrived && local)
+            {
+                remotesArrived = true;
+                for (int actor = 2; actor <= players; actor++)
+                    PhotonNetwork.InstantiateRemote(actor, "player", local.transform.position + new Vector3(5 * (actor - 1), 0, 5), Quaternion.identity);
+            }
+            if (frame % 50 == 0) Console.WriteLine(Status(scene, now, local));
+            if (SceneManager.GetActiveScene().name == "Launcher")
+            {
+                Console.WriteLine($"[{now:0.00}s] back in the lobby: the run ends");
+                break;
+            }
+        }
+        return Engine.exceptions.Count == 0 ? 0 : 1;
+    }
+
+    static void Apply(string[] w, List<KeyCode> taps)
+    {
+        Console.WriteLine("> " + string.Join(" ", w));
+        switch (w[0])
+        {
+            case "press": Input.Press(Enum.Parse<KeyCode>(w[1])); break;
+            case "release": Input.Release(Enum.Parse<KeyCode>(w[1])); break;
+            case "tap": Input.Press(Enum.Parse<KeyCode>(w[1])); taps.Add(Enum.Parse<KeyCode>(w[1])); break;
+            case "axis": Input.SetAxis(string.Join(" ", w.Skip(1).Take(w.Length - 2)), Number(w[w.Length - 1])); break;
+            case "click":
+                Input.mousePosition = new Vector3(Number(w[1]), Number(w[2]), 0);
+                Input.Press(KeyCode.Mouse0);
+                taps.Add(KeyCode.Mouse0);
+                break;
+            case "props":
+                object value = bool.TryParse(w[3], out bool b) ? b : int.TryParse(w[3], out int n) ? n : (object)w[3];
+                PhotonNetwork.SetPlayerProperties(int.Parse(w[1]), new Hashtable { { w[2], value } });
+                break;
+            case "rpc": PhotonNetwork.ReceiveRpc(int.Parse(w[1]), int.Parse(w[2]), w[3], w.Skip(4).ToArray<object>()); break;
+            default: Console.Error.WriteLine("unknown input line: " + string.Join(" ", w)); break;
+        }
+    }
+
+    static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    static string Status(IslandScene s, float now, PlayerBase local)
+    {
+        string prompt = s.itemUI.prompt.activeSelf ? s.itemUI.itemName.text : "-";
+        string result = s.resultText.gameObject.activeInHierarchy ? s.resultText.text.Replace("\n", " ") : "-";
+        string slot = local ? (local.activeItemNum + 1).ToString() : "-";
+        string at = local ? local.transform.position.ToString() : "not dropped";
+        return $"[{now:0}s] health {s.healthText.text} | mana {s.manaText.text} | energy {s.energyText.text} | storm {s.stormText.text} | " +
+            $"remaining {s.remainingText.text} | slot {slot} | prompt {prompt} | result {result} | player {at}";
+    }
+}

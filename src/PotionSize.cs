@@ -1,0 +1,7 @@
+public enum PotionSize
+{
+    Mini,
+    Quarter,
+    Half,
+    Full
+}

@@ -1,0 +1,8 @@
+public enum Rarity
+{
+    Common,
+    Normal,
+    Unique,
+    Super,
+    Extraordinary
+}

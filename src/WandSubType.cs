@@ -1,0 +1,6 @@
+public enum WandSubType
+{
+    Single,
+    Auto,
+    Charged
+}
