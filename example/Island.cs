@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 public class IslandScene
 {
-    public GameObject prefabRoot, playerPrefab, llamaPrefab;
+    public GameObject prefabRoot, playerPrefab, llamaPrefab, blockPrefab, chestPrefab;
     public List<GameObject> levelPrefabs = new List<GameObject>(), wandPrefabs = new List<GameObject>(), potionPrefabs = new List<GameObject>();
     public Generator generator;
     public GameObject gameManager, cameraPivot;
@@ -130,11 +130,11 @@ public static class Island
             PhotonNetwork.RegisterPrefab(potion.name, potion);
         }
 
-        GameObject block = Make("Built Block", root, Vector3.zero, null, typeof(BlockHealth));
+        GameObject block = s.blockPrefab = Make("Built Block", root, Vector3.zero, null, typeof(BlockHealth));
         GameObject blockCollider = Make("Collider", Make("Model", block.transform, Vector3.zero).transform, Vector3.zero, "Building");
         Add<BoxCollider>(blockCollider, c => { c.size = new Vector3(4, 4, 4); c.center = new Vector3(0, 2, 0); });
 
-        GameObject chest = Make("Loot Chest", root, Vector3.zero, "LootChest", typeof(MeshRenderer));
+        GameObject chest = s.chestPrefab = Make("Loot Chest", root, Vector3.zero, "LootChest", typeof(MeshRenderer));
         Add<SphereCollider>(chest, c => { c.isTrigger = true; c.radius = 2; });
         Add<LootChestScript>(chest);
 

@@ -15,7 +15,7 @@ namespace UnityEngine
         internal static List<Object> pendingDestroys = new List<Object>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
-        static float fixedTime;
+        static double fixedTime;
         /// <summary>While above zero nothing wakes; the host raises it while it builds a scene.</summary>
         public static int loading;
         /// <summary>Exceptions thrown by the game's messages and coroutines, logged as Unity logs them.</summary>
@@ -86,7 +86,7 @@ namespace UnityEngine
             Time.Advance(deltaTime);
             foreach (MonoBehaviour b in Running())
                 if (!b.started && Live(b)) { b.started = true; Call(b, "Start"); }
-            for (fixedTime += deltaTime; fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime)
+            for (fixedTime += deltaTime; fixedTime >= Time.fixedDeltaTime - 1e-5; fixedTime -= Time.fixedDeltaTime)
             {
                 Time.deltaTime = Time.fixedDeltaTime;
                 foreach (MonoBehaviour b in Running()) if (b.started && Live(b)) Call(b, "FixedUpdate");

@@ -251,7 +251,7 @@ namespace UnityEngine
         {
             for (; type != null && type != typeof(object); type = type.BaseType)
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (IsEngine(f) || f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    if (!f.Attributes.HasFlag(FieldAttributes.NotSerialized) && !f.IsInitOnly && (IsEngine(f) || f.IsPublic || f.IsDefined(typeof(SerializeField))))
                         yield return f;
         }
 
