@@ -111,7 +111,8 @@ namespace UnityEngine
 
         void Set(string name, object value)
         {
-            parameters.TryGetValue(name, out object old);
+            // An unset parameter holds its type's default, as the controller's parameters start.
+            object old = parameters.TryGetValue(name, out object current) ? current : Activator.CreateInstance(value.GetType());
             parameters[name] = value;
             foreach (var e in events.ToArray())
                 if (e.parameter == name && (e.value == null || (Equals(e.value, value) && !Equals(old, value))))
