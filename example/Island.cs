@@ -314,7 +314,8 @@ public static class Island
         });
 
         GameObject circle = Make("Storm Circle", null, Vector3.zero);
-        circle.transform.localScale = new Vector3(900, 100, 900);
+        // Wider than the island (over 1200), so the first safe zone lies near its centre.
+        circle.transform.localScale = new Vector3(1800, 100, 1800);
         GameObject safeZone = Make("Safe Zone", circle.transform, Vector3.zero, null, typeof(PhotonView));
         safeZone.GetComponent<PhotonView>().ViewID = 2;
         Add<MeshCollider>(safeZone, c => { c.isTrigger = true; c.size = new Vector3(1, 10, 1); });
