@@ -135,6 +135,8 @@ public static class Island
         Add<BoxCollider>(blockCollider, c => { c.size = new Vector3(4, 4, 4); c.center = new Vector3(0, 2, 0); });
 
         GameObject chest = s.chestPrefab = Make("Loot Chest", root, Vector3.zero, "LootChest", typeof(MeshRenderer));
+        // A level-editor part, so the generator leaves its tag for the chest RPCs to find it by.
+        chest.layer = LayerMask.NameToLayer("Level Editor");
         Add<SphereCollider>(chest, c => { c.isTrigger = true; c.radius = 2; });
         Add<LootChestScript>(chest);
 
