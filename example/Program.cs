@@ -109,7 +109,7 @@ public static class Program
     {
         string prompt = s.itemUI.prompt.activeSelf ? s.itemUI.itemName.text : "-";
         string result = s.resultText.gameObject.activeInHierarchy ? s.resultText.text.Replace("\n", " ") : "-";
-        string slot = local ? (local.activeItemNum + 1).ToString() : "-";
+        string slot = local ? (local.activeItemNum + 1) + " holding " + (local.activeItem ? local.activeItem.name : "nothing") : "-";
         string at = local ? local.transform.position.ToString() : "not dropped";
         return $"[{now:0}s] health {s.healthText.text} | mana {s.manaText.text} | energy {s.energyText.text} | storm {s.stormText.text} | " +
             $"remaining {s.remainingText.text} | slot {slot} | prompt {prompt} | result {result} | player {at}";
