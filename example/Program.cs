@@ -51,6 +51,7 @@ public static class Program
                 PhotonNetwork.SetPlayerProperties(actor, new Hashtable { { "loading", false }, { "remaining", true } });
         }
         IslandScene scene = Island.Load(true, players > 1 ? seed ?? Environment.TickCount % 100000 : (int?)null);
+        Console.WriteLine("island: " + string.Join(", ", scene.gameGenerator.transform.Cast<Transform>().Select(l => l.name + " at " + l.position)));
 
         var taps = new List<KeyCode>();
         bool remotesArrived = players == 1;
