@@ -138,7 +138,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => Set(name, value);
         public void SetInteger(string name, int value) => Set(name, value);
         public void SetTrigger(string name) => Set(name, true);
-        public float GetFloat(string name) => parameters.TryGetValue(name, out object v) ? (float)v : 0;
         public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && (bool)v;
         public int GetInteger(string name) => parameters.TryGetValue(name, out object v) ? (int)v : 0;
         public void SetLayerWeight(int layer, float weight) => weights[layer] = weight;
