@@ -161,7 +161,7 @@ namespace Photon.Pun
         public int OwnerActorNr => Owner.ActorNumber;
         public bool IsMine => !PhotonNetwork.IsConnected || Owner == PhotonNetwork.LocalPlayer;
 
-        public static PhotonView Find(int viewID) => Engine.FindAll<PhotonView>().FirstOrDefault(v => v.ViewID == viewID);
+        public static PhotonView Find(int viewID) => UnityEngine.Object.FindObjectsOfType<PhotonView>().FirstOrDefault(v => v.ViewID == viewID);
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {

@@ -94,7 +94,7 @@ namespace UnityEngine
                 Time.deltaTime = deltaTime;
             }
             foreach (MonoBehaviour b in Running()) if (b.started && Live(b)) Call(b, "Update");
-            foreach (Animator a in FindAll<Animator>()) a.Tick();
+            foreach (Animator a in Object.FindObjectsOfType<Animator>()) a.Tick();
             foreach (Coroutine c in coroutines.ToList())
             {
                 if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) c.done = true;
@@ -105,9 +105,6 @@ namespace UnityEngine
             DestroyPending();
             Input.EndFrame();
         }
-
-        internal static IEnumerable<T> FindAll<T>() where T : Component =>
-            objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
 
         static void DestroyPending()
         {

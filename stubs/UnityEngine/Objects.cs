@@ -76,7 +76,6 @@ namespace UnityEngine
     public class GameObject : Object
     {
         [NonSerialized] internal List<Component> components = new List<Component>();
-        [NonSerialized] internal bool sleeping = true;
         public string tag = "Untagged";
         public int layer;
         public bool activeSelf { get; internal set; } = true;

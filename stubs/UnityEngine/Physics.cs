@@ -109,7 +109,7 @@ namespace UnityEngine
 
         internal static void Reset() => touching.Clear();
 
-        internal static IEnumerable<Collider> Solids() => Engine.FindAll<Collider>().Where(c => c.enabled && !c.isTrigger);
+        internal static IEnumerable<Collider> Solids() => UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled && !c.isTrigger);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity) =>
             Cast(origin, direction, maxDistance, out _);
@@ -147,12 +147,12 @@ namespace UnityEngine
         /// <summary>One fixed step: rigidbodies move, then trigger messages go to both objects of each pair.</summary>
         internal static void Step(float dt)
         {
-            foreach (Rigidbody body in Engine.FindAll<Rigidbody>())
+            foreach (Rigidbody body in UnityEngine.Object.FindObjectsOfType<Rigidbody>())
             {
                 body.transform.position += body.velocity * dt;
                 body.velocity *= Math.Max(0, 1 - body.drag * dt);
             }
-            var colliders = Engine.FindAll<Collider>().Where(c => c.enabled).Select(c => (c, c.bounds)).ToList();
+            var colliders = UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => (c, c.bounds)).ToList();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
