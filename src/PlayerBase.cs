@@ -1084,8 +1084,9 @@ public class PlayerBase : MonoBehaviourPunCallbacks
         }
         script.myOwner = null;
         item.SetActive(true);
-        if(inventory.IndexOf(item)>=0) {
-            inventory[inventory.IndexOf(item)] = null;
+        int slot = inventory.IndexOf(item);
+        if(slot>=0) {
+            inventory[slot] = null;
         }
         //This is called here because the tests below were not being done properly
         activeItem = null;
@@ -1131,7 +1132,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
             //-- Photon end --//
         }
 
-        ItemDisplays.itemDisplay.RemoveItem(activeItemNum);
+        ItemDisplays.itemDisplay.RemoveItem(slot);
     }
 
     void Defeated() {

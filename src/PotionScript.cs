@@ -243,6 +243,7 @@ public class PotionScript : ItemScript
             this.isActive = false;
             this.myOwner = null;
             this.playerBase = null;
+            EnableSphereCollider();
         }
         else
         {
@@ -307,7 +308,7 @@ public class PotionScript : ItemScript
                 else
                 {
                     PhotonDebugger.IncrementNumberOfMessages("drop potion stack");
-                    photonView.RPC("DropItemStack", RpcTarget.OthersBuffered, playerBase.photonView.Owner.ActorNumber, playerBase.activeItem.GetPhotonView().ViewID, 0.0f, Vector3.zero, this.stackNumber);
+                    photonView.RPC("DropItemStack", RpcTarget.OthersBuffered, playerBase.photonView.Owner.ActorNumber, playerBase.activeItem.GetPhotonView().ViewID, 0.0f, Vector3.zero, playerBase.activeItem.GetComponent<ItemScript>().stackNumber);
                 }
             }    
             

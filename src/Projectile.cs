@@ -142,18 +142,12 @@ public class Projectile : MonoBehaviour
     }
 
     /// <summary>
-    /// Offline always returns 1. Online, each actor searches its own block, e.g. actor 2 checks 501
-    /// to 999; the last number of each block is never returned. Returns -1 when the block is used
-    /// up.
+    /// Each actor searches its own block, e.g. actor 2 checks 501 to 999; offline counts as actor 1.
+    /// The last number of each block is never returned. Returns -1 when the block is used up.
     /// </summary>
     public static int GetNextAvailableProjectileID()
     {
-        int playerActorNumber = PhotonNetwork.LocalPlayer.ActorNumber;
-
-        if (!PhotonNetwork.IsConnected)
-        {
-            return 1;
-        }
+        int playerActorNumber = PhotonNetwork.IsConnected ? PhotonNetwork.LocalPlayer.ActorNumber : 1;
 
         GameObject[] projects = GameObject.FindGameObjectsWithTag("Projectile");
         //3 players, 500 projectiles each, player 1: 1 - 500, player 2: 501 - 1000, player 3: 1001 - 1500

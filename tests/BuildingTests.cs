@@ -83,6 +83,8 @@ public class BuildingTests : GameTest
         int Loose<T>() where T : ItemScript => Object.FindObjectsOfType<T>().Count(i => i.transform.parent == null);
         Frame();
 
+        // The chest picks its items and their push directions at random: seeded, so the potion lands out of the player's reach.
+        Random.InitState(1);
         Tap(KeyCode.E);
         Assert.Equal((1, 1), (Loose<WandScript>(), Loose<PotionScript>()));
         var released = Object.FindObjectsOfType<ItemScript>().Where(i => i.transform.parent == null).Select(i => i.gameObject).ToList();

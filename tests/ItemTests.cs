@@ -81,6 +81,22 @@ public class ItemTests : GameTest
     }
 
     [Fact]
+    public void OfflineEachSpellOfACastHasItsOwnIDSoEveryOneThatHitsAWallIsRemoved()
+    {
+        IslandScene scene = Quiet();
+        PlayerBase player = Spawn(scene, new Vector3(0, 1, 0));
+        PickUp(player, scene.wandPrefabs[0]);
+        Run(4);
+        MeshCollider wall = new GameObject("Wall").AddComponent<MeshCollider>();
+        wall.transform.position = new Vector3(0, 1, 15);
+        wall.size = new Vector3(60, 60, 1);
+
+        Tap(KeyCode.Mouse0);
+        Run(1);
+        Assert.Equal(0, Projectiles());
+    }
+
+    [Fact]
     public void AutoWandFiresWhileHeldAndChargedWandGrowsItsSpellUntilRelease()
     {
         IslandScene scene = Quiet();
@@ -155,6 +171,7 @@ public class ItemTests : GameTest
         PotionScript overflow = Stack(4);
         Assert.Equal((5, 2), (held.stackNumber, overflow.stackNumber));
         Assert.Null(overflow.transform.parent);
+        Assert.True(overflow.GetComponent<SphereCollider>().enabled);
         Assert.Equal("5", scene.itemDisplays.slotAmounts[0].text);
 
         GameObject shield = PickUp(player, scene.potionPrefabs[2]);
@@ -162,6 +179,17 @@ public class ItemTests : GameTest
         Assert.Null(held.transform.parent);
         Assert.False(held.pickedUp);
         Assert.Equal("1", scene.itemDisplays.slotAmounts[0].text);
+    }
+
+    [Fact]
+    public void OnlineSwappingAHeldStackForAnotherPotionSendsTheDroppedStacksOwnCount()
+    {
+        JoinRoom(2);
+        IslandScene scene = Quiet();
+        PlayerBase player = SpawnOnline(new Vector3(0, 1, 0));
+        PickUp(player, scene.potionPrefabs[0]).GetComponent<PotionScript>().stackNumber = 5;
+        PickUp(player, scene.potionPrefabs[2]);
+        Assert.Equal(2, log.Count(line => line.Contains("RPC DropItemStack") && line.EndsWith(", 5)")));
     }
 
     [Fact]
@@ -224,6 +252,7 @@ public class ItemTests : GameTest
         Frame();
         Assert.Null(wand.transform.parent);
         Assert.Null(potion.transform.parent);
+        Assert.True(scene.itemDisplays.slotIcons.All(icon => !icon.enabled));
         Assert.True(player.anim.GetBool("Defeat"));
     }
 
