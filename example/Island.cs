@@ -32,7 +32,7 @@ public static class Island
     public const string SceneName = "GameIsland";
     /// <summary>Where each level keeps its parts, from the level's origin.</summary>
     public static readonly Vector3 TreeSpot = new Vector3(100, 5, 130), ChestSpot = new Vector3(40, 0.5f, 80),
-        WandSpot = new Vector3(100, 1, 100), PotionSpot = new Vector3(100, 1, 104), BlockSpot = new Vector3(120, 0, 60);
+        WandSpot = new Vector3(100, 1, 100), PotionSpot = new Vector3(100, 1, 104), BlockSpot = new Vector3(100, 0, 115);
 
     static GameObject Make(string name, Transform parent, Vector3 localPosition, string tag = null, params Type[] types)
     {
@@ -131,6 +131,8 @@ public static class Island
         }
 
         GameObject block = s.blockPrefab = Make("Built Block", root, Vector3.zero, null, typeof(BlockHealth));
+        // A level-editor part like the chest, so its collider keeps the "Building" tag that spells look for.
+        block.layer = LayerMask.NameToLayer("Level Editor");
         GameObject blockCollider = Make("Collider", Make("Model", block.transform, Vector3.zero).transform, Vector3.zero, "Building");
         Add<BoxCollider>(blockCollider, c => { c.size = new Vector3(4, 4, 4); c.center = new Vector3(0, 2, 0); });
 
@@ -143,7 +145,7 @@ public static class Island
         for (int i = 0; i < 9; i++)
         {
             GameObject level = Make("Level " + (i + 1), root, Vector3.zero);
-            Add<TerrainCollider>(Make("Ground", level.transform, new Vector3(0, -1, 0)), c => c.size = new Vector3(390, 2, 390));
+            Add<TerrainCollider>(Make("Ground", level.transform, new Vector3(0, -1, 0)), c => c.size = new Vector3(400, 2, 400));
             GameObject tree = Make("Tree", level.transform, TreeSpot, null, typeof(MeshRenderer));
             tree.GetComponent<MeshRenderer>().material = Blank("Tree " + (i + 1), Color.HSVToRGB(i / 9f, 0.8f, 0.9f));
             Add<MeshCollider>(tree, c => c.size = new Vector3(4, 10, 4));
@@ -287,6 +289,7 @@ public static class Island
             m.mapDisplay = Ui<Image>("Map", hud).gameObject;
             m.mapDisplay.SetActive(false);
             m.pin = Ui<RectTransform>("Pin", m.mapDisplay.transform);
+            m.pin.gameObject.SetActive(false);
         });
 
         GameObject buildManager = Make("Build Manager", null, Vector3.zero, "Build Manager", typeof(PhotonView), typeof(Build));

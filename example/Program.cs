@@ -54,7 +54,7 @@ public static class Program
         Console.WriteLine("island: " + string.Join(", ", scene.gameGenerator.transform.Cast<Transform>().Select(l => l.name + " at " + l.position)));
 
         var taps = new List<KeyCode>();
-        bool remotesArrived = players == 1;
+        bool remotesArrived = players == 1, marked = false;
         for (int frame = 1; frame * FrameTime <= seconds + 1e-4f; frame++)
         {
             float now = frame * FrameTime;
@@ -65,12 +65,15 @@ public static class Program
             Engine.Step(FrameTime);
 
             PlayerBase local = PlayerBase.GetLocalPlayer();
-            if (!remotesArrived && local)
+            // Once the local player has landed, player 2 stands 6 ahead of it and the others in a row to its right.
+            if (!remotesArrived && local && local.GetComponent<CharacterController>().isGrounded)
             {
                 remotesArrived = true;
                 for (int actor = 2; actor <= players; actor++)
-                    PhotonNetwork.InstantiateRemote(actor, "player", local.transform.position + new Vector3(5 * (actor - 1), 0, 5), Quaternion.identity);
+                    PhotonNetwork.InstantiateRemote(actor, "player", local.transform.position + local.transform.rotation * new Vector3(4 * (actor - 2), 0, 6), Quaternion.identity);
             }
+            if (scene.hitMarker.marker.enabled && !marked) Console.WriteLine($"[{now:0.00}s] hit marker shows");
+            marked = scene.hitMarker.marker.enabled;
             if (frame % 50 == 0) Console.WriteLine(Status(scene, now, local));
             if (SceneManager.GetActiveScene().name == "Launcher")
             {
@@ -112,7 +115,8 @@ public static class Program
         string result = s.resultText.gameObject.activeInHierarchy ? s.resultText.text.Replace("\n", " ") : "-";
         string slot = local ? (local.activeItemNum + 1) + " holding " + (local.activeItem ? local.activeItem.name : "nothing") : "-";
         string at = local ? local.transform.position.ToString() : "not dropped";
+        BlockHealth block = local ? UnityEngine.Object.FindObjectsOfType<BlockHealth>().FirstOrDefault(b => Vector3.Distance(b.transform.position, local.transform.position) < 30) : null;
         return $"[{now:0}s] health {s.healthText.text} | mana {s.manaText.text} | energy {s.energyText.text} | storm {s.stormText.text} | " +
-            $"remaining {s.remainingText.text} | slot {slot} | prompt {prompt} | result {result} | player {at}";
+            $"remaining {s.remainingText.text} | slot {slot} | prompt {prompt} | result {result} | block {(block ? block.health.ToString() : "-")} | player {at}";
     }
 }

@@ -24,6 +24,7 @@ public class MatchTests : GameTest
         Assert.Equal(("Wand", 0), (level.GetComponentInChildren<WandScript>().tag, level.GetComponentInChildren<WandScript>().gameObject.layer));
         Assert.Equal("Potion", level.GetComponentInChildren<PotionScript>().tag);
         Assert.Equal("Untagged", level.Cast<Transform>().First(c => c.name == "Spawn Marker").tag);
+        Assert.Equal("Building", level.GetComponentInChildren<BlockHealth>().GetComponentInChildren<BoxCollider>().tag);
 
         Assert.True(GridHandler.initializing);
         Run(1.5f);
