@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -24,6 +25,7 @@ public class IslandScene
     public TMP_Text stormText, remainingText, defeatedText, resultText;
     public HitMarker hitMarker;
     public GameObject loadingScreen, pausePanel, emoteWheel;
+    public ChatGui chat;
     public List<GameObject> canvases = new List<GameObject>();
 }
 
@@ -33,6 +35,10 @@ public static class Island
     /// <summary>Where each level keeps its parts, from the level's origin.</summary>
     public static readonly Vector3 TreeSpot = new Vector3(100, 5, 130), ChestSpot = new Vector3(40, 0.5f, 80),
         WandSpot = new Vector3(100, 1, 100), PotionSpot = new Vector3(100, 1, 104), BlockSpot = new Vector3(100, 0, 115);
+    /// <summary>Screen points of the emote wheel's buttons (emotes 1 to 4, 120 square) and the chat's channel buttons (100 by 40).</summary>
+    public static readonly Vector2[] EmotePoints = { new Vector2(960, 700), new Vector2(1120, 540), new Vector2(960, 380), new Vector2(800, 540) };
+    public static readonly string[] EmoteNames = { "Wave", "Bow", "Cheer", "Dance" };
+    public static readonly (string channel, Vector2 at)[] ChannelButtons = { ("Global", new Vector2(100, 200)), ("Island", new Vector2(220, 200)) };
 
     static GameObject Make(string name, Transform parent, Vector3 localPosition, string tag = null, params Type[] types)
     {
@@ -53,6 +59,22 @@ public static class Island
     static Material Blank(string name, Color color) => new Material(Shader.Find("Standard")) { name = name, color = color };
 
     static T Ui<T>(string name, Transform parent, string tag = null) where T : Component => Make(name, parent, Vector3.zero, tag, typeof(RectTransform)).AddComponent<T>();
+
+    static T Ui<T>(string name, Transform parent, Vector2 at, Vector2 size) where T : Component
+    {
+        T element = Ui<T>(name, parent);
+        var rect = (RectTransform)element.transform;
+        rect.anchoredPosition = at;
+        rect.sizeDelta = size;
+        return element;
+    }
+
+    static EventTrigger.Entry Entry(EventTriggerType id, Action call)
+    {
+        var entry = new EventTrigger.Entry { eventID = id };
+        entry.callback.AddListener(_ => call());
+        return entry;
+    }
 
     /// <summary>Loads the island scene; with match false it leaves out the generator, the match start and the storm.</summary>
     /// <summary>Online, roomSeed goes out from the launcher first, as the island's generator reads it from the room.</summary>
@@ -257,7 +279,31 @@ public static class Island
         AnimationWheel wheel = Ui<AnimationWheel>("Emote Wheel", hud);
         s.emoteWheel = Ui<Image>("Wheel", wheel.transform).gameObject;
         s.emoteWheel.SetActive(false);
-        wheel.emoteTexts.Add(Ui<Text>("Emote Name", s.emoteWheel.transform).gameObject);
+        // A button per emote with its name as its first child, its click and hover wired to the wheel as in the editor.
+        for (int i = 0; i < EmotePoints.Length; i++)
+        {
+            int emote = i + 1;
+            Image button = Ui<Image>("Emote " + emote, s.emoteWheel.transform, EmotePoints[i], new Vector2(120, 120));
+            Text emoteName = Ui<Text>("Emote Name", button.transform);
+            emoteName.text = EmoteNames[i];
+            emoteName.gameObject.SetActive(false);
+            wheel.emoteTexts.Add(emoteName.gameObject);
+            button.gameObject.AddComponent<Button>().onClick.AddListener(() => wheel.ActivateEmote(emote));
+            EventTrigger trigger = button.gameObject.AddComponent<EventTrigger>();
+            trigger.triggers.Add(Entry(EventTriggerType.PointerEnter, () => wheel.DisplayName(button.transform)));
+            trigger.triggers.Add(Entry(EventTriggerType.PointerExit, () => wheel.HideName(button.transform)));
+        }
+
+        // The chat window, with a button for each channel it lists.
+        s.chat = Ui<ChatGui>("Chat", hud);
+        s.chat.CurrentChannelText = Ui<Text>("Current Channel", s.chat.transform);
+        foreach (var (channel, at) in ChannelButtons)
+        {
+            ChannelSelector selector = Ui<ChannelSelector>(channel + " Channel", s.chat.transform, at, new Vector2(100, 40));
+            Ui<Text>("Label", selector.transform);
+            selector.SetChannel(channel);
+        }
+        Make("EventSystem", null, Vector3.zero, null, typeof(EventSystem));
 
         s.stormText = Ui<TMP_Text>("Storm Timer", hud);
         s.remainingText = Ui<TMP_Text>("Players Remaining", hud);

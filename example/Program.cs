@@ -5,6 +5,7 @@
 //   press KEY | release KEY | tap KEY       keys by Unity's KeyCode names (W, Space, Mouse0, Alpha2 ...)
 //   axis NAME VALUE                          Mouse X, Mouse Y or Mouse ScrollWheel, kept until set again
 //   click X Y                                the mouse moves to the screen point and clicks
+//   point X Y                                the mouse moves to the screen point
 //   props ACTOR KEY VALUE                    online: a remote player's custom property changes
 //   rpc ACTOR VIEW METHOD ARGS...            online: an RPC from a remote player to a view (vectors x,y,z; arrays a;b)
 using System;
@@ -98,6 +99,7 @@ public static class Program
                 Input.Press(KeyCode.Mouse0);
                 taps.Add(KeyCode.Mouse0);
                 break;
+            case "point": Input.mousePosition = new Vector3(Number(w[1]), Number(w[2]), 0); break;
             case "props":
                 object value = bool.TryParse(w[3], out bool b) ? b : int.TryParse(w[3], out int n) ? n : (object)w[3];
                 PhotonNetwork.SetPlayerProperties(int.Parse(w[1]), new Hashtable { { w[2], value } });
@@ -115,8 +117,12 @@ public static class Program
         string result = s.resultText.gameObject.activeInHierarchy ? s.resultText.text.Replace("\n", " ") : "-";
         string slot = local ? (local.activeItemNum + 1) + " holding " + (local.activeItem ? local.activeItem.name : "nothing") : "-";
         string at = local ? local.transform.position.ToString() : "not dropped";
+        string wheel = !s.emoteWheel.activeSelf ? "closed" : s.emoteWheel.transform.Cast<Transform>().Select(b => b.GetChild(0).gameObject)
+            .Where(n => n.activeSelf).Select(n => n.GetComponent<UnityEngine.UI.Text>().text).FirstOrDefault() ?? "open";
+        string dance = local && local.anim.GetLayerWeight(4) > 0 ? local.anim.GetInteger("Dance Number").ToString() : "none";
         BlockHealth block = local ? UnityEngine.Object.FindObjectsOfType<BlockHealth>().FirstOrDefault(b => Vector3.Distance(b.transform.position, local.transform.position) < 30) : null;
         return $"[{now:0}s] health {s.healthText.text} | mana {s.manaText.text} | energy {s.energyText.text} | storm {s.stormText.text} | " +
-            $"remaining {s.remainingText.text} | slot {slot} | prompt {prompt} | result {result} | block {(block ? block.health.ToString() : "-")} | player {at}";
+            $"remaining {s.remainingText.text} | slot {slot} | prompt {prompt} | result {result} | block {(block ? block.health.ToString() : "-")} | " +
+            $"wheel {wheel} | dance {dance} | chat {(s.chat.CurrentChannelText.text == "" ? "-" : s.chat.CurrentChannelText.text)} | player {at}";
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -156,15 +155,12 @@ public class EditorAndSceneryTests : GameTest
     [Fact]
     public void ChannelSelectorLabelsItsButtonAndAClickShowsTheChannel()
     {
-        var chat = new GameObject("Chat").AddComponent<ChatGui>();
-        chat.CurrentChannelText = new GameObject("Channel Name").AddComponent<Text>();
-        var button = new GameObject("Channel Button").AddComponent<ChannelSelector>();
-        new GameObject("Label", typeof(Text)).transform.SetParent(button.transform);
+        IslandScene scene = Quiet();
+        var (channel, at) = Island.ChannelButtons[1];
+        Input.mousePosition = at;
+        Tap(KeyCode.Mouse0);
 
-        button.SetChannel("Region");
-        button.OnPointerClick(new PointerEventData());
-
-        Assert.Equal("Region", button.GetComponentInChildren<Text>().text);
-        Assert.Equal("Region", chat.CurrentChannelText.text);
+        Assert.Equal(channel, Object.FindObjectsOfType<ChannelSelector>()[1].GetComponentInChildren<Text>().text);
+        Assert.Equal(channel, scene.chat.CurrentChannelText.text);
     }
 }

@@ -91,6 +91,7 @@ public class ItemTests : GameTest
         wall.transform.position = new Vector3(0, 1, 15);
         wall.size = new Vector3(60, 60, 1);
 
+        Random.InitState(1); // the scatter's wobble: seeded, so every spell reaches the wall
         Tap(KeyCode.Mouse0);
         Run(1);
         Assert.Equal(0, Projectiles());
@@ -257,16 +258,23 @@ public class ItemTests : GameTest
     }
 
     [Fact]
-    public void EmoteWheelOpensWithBDancesOnLayerFourAndAnItemKeyStopsIt()
+    public void EmoteWheelOpensWithBShowsTheNamePointedAtDancesTheOneClickedAndAnItemKeyStopsIt()
     {
         IslandScene scene = Quiet();
         PlayerBase player = Spawn(scene, new Vector3(0, 1, 0));
         Frame();
+        bool NameShown(int emote) => scene.emoteWheel.transform.GetChild(emote - 1).GetChild(0).gameObject.activeSelf;
 
         Tap(KeyCode.B);
         Assert.True(scene.emoteWheel.activeSelf);
         Assert.True(Cursor.visible);
-        Object.FindObjectOfType<AnimationWheel>().ActivateEmote(2);
+        Input.mousePosition = Island.EmotePoints[0];
+        Frame();
+        Assert.True(NameShown(1));
+        Input.mousePosition = Island.EmotePoints[1];
+        Frame();
+        Assert.Equal((false, true), (NameShown(1), NameShown(2)));
+        Tap(KeyCode.Mouse0);
         Assert.Equal((2, 1f, true), (player.anim.GetInteger("Dance Number"), player.anim.GetLayerWeight(4), player.anim.applyRootMotion));
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         Assert.False(scene.emoteWheel.activeSelf);
