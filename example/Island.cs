@@ -26,6 +26,8 @@ public class IslandScene
     public HitMarker hitMarker;
     public GameObject loadingScreen, pausePanel, emoteWheel;
     public ChatGui chat;
+    public Transform stormCircle;
+    public TutorialIsland tutorial;
     public List<GameObject> canvases = new List<GameObject>();
 }
 
@@ -39,6 +41,9 @@ public static class Island
     public static readonly Vector2[] EmotePoints = { new Vector2(960, 700), new Vector2(1120, 540), new Vector2(960, 380), new Vector2(800, 540) };
     public static readonly string[] EmoteNames = { "Wave", "Bow", "Cheer", "Dance" };
     public static readonly (string channel, Vector2 at)[] ChannelButtons = { ("Global", new Vector2(100, 200)), ("Island", new Vector2(220, 200)) };
+    /// <summary>The tutorial's prompts by number; the zone for prompt n lies 8 (n + 1) ahead of the start at the origin.</summary>
+    public static readonly string[] TutorialPrompts = { "W A S D move you, the mouse looks around", "These bars are your health, mana and building energy",
+        "M opens the island map", "E picks up the wand or potion in front of you", "1 to 5 choose the item in hand, F drops it" };
 
     static GameObject Make(string name, Transform parent, Vector3 localPosition, string tag = null, params Type[] types)
     {
@@ -365,6 +370,7 @@ public static class Island
         });
 
         GameObject circle = Make("Storm Circle", null, Vector3.zero);
+        s.stormCircle = circle.transform;
         // Wider than the island (over 1200), so the first safe zone lies near its centre.
         circle.transform.localScale = new Vector3(1800, 100, 1800);
         GameObject safeZone = Make("Safe Zone", circle.transform, Vector3.zero, null, typeof(PhotonView));
@@ -376,6 +382,33 @@ public static class Island
             c.smog = Make("Smog", null, Vector3.zero);
             c.generator = s.gameGenerator;
         });
+    }
+
+    /// <summary>
+    /// The "TutorialIsland" scene: the island's HUD on a plain ground, the tutorial with its panels and
+    /// prompts (hidden at first), a trigger zone for each prompt along the way, and the player at the start.
+    /// </summary>
+    public static IslandScene LoadTutorial()
+    {
+        IslandScene s = Load(false, null, "TutorialIsland");
+        Engine.BeginLoad();
+        Add<TerrainCollider>(Make("Ground", null, new Vector3(0, -1, 30)), c => c.size = new Vector3(40, 2, 100));
+        s.tutorial = Ui<TutorialIsland>("Tutorial", s.canvases[0].transform);
+        s.tutorial.barsUI = Ui<Image>("Bars Panel", s.tutorial.transform).gameObject;
+        s.tutorial.mapUI = Ui<Image>("Map Panel", s.tutorial.transform).gameObject;
+        s.tutorial.inventoryUI = Ui<Image>("Inventory Panel", s.tutorial.transform).gameObject;
+        for (int i = 0; i < TutorialPrompts.Length; i++)
+        {
+            Text prompt = Ui<Text>("Prompt " + i, s.tutorial.transform);
+            prompt.text = TutorialPrompts[i];
+            s.tutorial.prompts.Add(prompt.gameObject);
+            Add<BoxCollider>(Make("Prompt Zone " + i, null, new Vector3(0, 1, 8 * (i + 1)), null, typeof(PopUpPrompt)), c => { c.isTrigger = true; c.size = new Vector3(6, 4, 4); })
+                .GetComponent<PopUpPrompt>().tootNum = i;
+        }
+        s.tutorial.ActivateText(-1);
+        Engine.EndLoad();
+        UnityEngine.Object.Instantiate(s.playerPrefab, new Vector3(0, 1, 0), Quaternion.identity);
+        return s;
     }
 
     /// <summary>The launcher's part (its scene is not here): the master client sends the room's seed.</summary>

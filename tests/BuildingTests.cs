@@ -105,6 +105,22 @@ public class BuildingTests : GameTest
     }
 
     [Fact]
+    public void OnAClientThatIsNotTheMasterEOpensAChestWithoutCreatingItsItems()
+    {
+        JoinRoom(2, 2);
+        PhotonNetwork.SetRoomProperties(new ExitGames.Client.Photon.Hashtable { { "room_seed", 6 } });
+        IslandScene scene = Island.Load();
+        Run(1.5f);
+        SpawnOnline(new Vector3(0, 1, 0));
+        Place(scene.chestPrefab, new Vector3(0, 0.5f, 2)).GetComponent<LootChestScript>().chestIndex = 42;
+        Frame();
+
+        Tap(KeyCode.E);
+        Assert.True(Sent("RPC ChestOpened OthersBuffered view 1 (42, 2)"));
+        Assert.Empty(Object.FindObjectsOfType<ItemScript>().Where(i => i.transform.parent == null));
+    }
+
+    [Fact]
     public void ChestOpenedOrItemsForcedOutByAnotherClientOpenTheSameChestHere()
     {
         JoinRoom(2);

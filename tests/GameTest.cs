@@ -77,9 +77,9 @@ public abstract class GameTest
 
     protected bool Sent(string what) => log.Any(line => line.StartsWith("[PUN sent]") && line.Contains(what));
 
-    protected static void JoinRoom(int players)
+    protected static void JoinRoom(int players, int localActor = 1)
     {
-        PhotonNetwork.JoinRoom(players);
+        PhotonNetwork.JoinRoom(players, localActor);
         for (int actor = 1; actor <= players; actor++)
             PhotonNetwork.SetPlayerProperties(actor, new ExitGames.Client.Photon.Hashtable { { "loading", false }, { "remaining", true } });
     }

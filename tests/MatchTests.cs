@@ -160,17 +160,21 @@ public class MatchTests : GameTest
     }
 
     [Fact]
-    public void StormRpcsFromTheMasterMoveTheCircleAndSetTheTimer()
+    public void OnAClientThatIsNotTheMasterOnlyTheMastersStormRpcsMoveTheCircleAndSetTheTimer()
     {
+        JoinRoom(2, 2);
+        PhotonNetwork.SetRoomProperties(new Hashtable { { "room_seed", 4 } });
         IslandScene scene = Island.Load();
         CircleScript storm = Object.FindObjectOfType<CircleScript>();
-        storm.stormTimes = new List<int> { 60, 1, 60, 60, 60 };
-        Run(1.5f);
+        storm.stormTimes = new List<int> { 1, 1, 60, 60, 60 };
+        Run(3);
+        Assert.Equal(1800, storm.transform.parent.localScale.x);
+        Assert.False(Sent("Storm"));
 
-        PhotonNetwork.ReceiveRpc(2, 2, "StartCircleShrinkToPoints", "30,40");
+        PhotonNetwork.ReceiveRpc(1, 2, "StartCircleShrinkToPoints", "30,40");
         Run(1.1f);
         Assert.Equal(new Vector3(30, -150, 40), storm.transform.parent.position);
-        PhotonNetwork.ReceiveRpc(2, 2, "SetStormTime", Time.unscaledTime + 90.5f);
+        PhotonNetwork.ReceiveRpc(1, 2, "SetStormTime", Time.unscaledTime + 90.5f);
         Frame();
         Assert.Equal("1:30", scene.stormText.text);
     }

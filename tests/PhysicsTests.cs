@@ -56,25 +56,14 @@ public class PhysicsTests : GameTest
     [Fact]
     public void WalkingIntoATutorialZoneShowsItsPromptAndPanelAndLeavingHidesThem()
     {
-        IslandScene scene = Quiet("TutorialIsland");
-        var island = new GameObject("Tutorial Island").AddComponent<TutorialIsland>();
-        island.barsUI = new GameObject("Bars");
-        island.mapUI = new GameObject("Map");
-        island.inventoryUI = new GameObject("Inventory");
-        for (int i = 0; i < 3; i++) island.prompts.Add(new GameObject("Prompt " + i));
-        var zone = new GameObject("Zone", typeof(PopUpPrompt));
-        zone.GetComponent<PopUpPrompt>().tootNum = 2;
-        zone.transform.position = new Vector3(0, 1, 6);
-        var trigger = zone.AddComponent<BoxCollider>();
-        trigger.isTrigger = true;
-        trigger.size = new Vector3(4, 4, 4);
-        Spawn(scene, new Vector3(0, 1, 0));
+        TutorialIsland island = Island.LoadTutorial().tutorial;
+        Assert.DoesNotContain(island.prompts, p => p.activeSelf);
 
-        Hold(KeyCode.W, 0.6f);
-        Assert.Equal(new[] { false, false, true }, island.prompts.ConvertAll(p => p.activeSelf));
+        Hold(KeyCode.W, 2.9f);
+        Assert.Equal(new[] { false, false, true, false, false }, island.prompts.ConvertAll(p => p.activeSelf));
         Assert.Equal((false, true, false), (island.barsUI.activeSelf, island.mapUI.activeSelf, island.inventoryUI.activeSelf));
 
-        Hold(KeyCode.W, 1);
+        Hold(KeyCode.W, 0.5f);
         Assert.DoesNotContain(island.prompts, p => p.activeSelf);
         Assert.False(island.mapUI.activeSelf);
     }

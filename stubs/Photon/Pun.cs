@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN 2 (not Photon's code): the network as one client sees it. Offline until the
-// host joins a room; then this client is actor 1, the master client, beside remote players 2..N whose
-// property changes, instances and RPCs the host brings in. What goes to other clients is logged as sent.
+// host joins a room; then this client is the actor the host names (actor 1 is the master client) beside
+// remote players whose property changes, instances and RPCs the host brings in. What goes to other
+// clients is logged as sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -80,14 +81,20 @@ namespace Photon.Pun
         /// <summary>Host call: a prefab kept in the Resources folder under that name.</summary>
         public static void RegisterPrefab(string prefabName, GameObject prefab) => prefabs[prefabName] = prefab;
 
-        /// <summary>Host call: joins a room as actor 1, the master client, beside remote players 2..players.</summary>
-        public static void JoinRoom(int players)
+        /// <summary>Host call: joins a room of actors 1..players as localActor; actor 1 is the master client.</summary>
+        public static void JoinRoom(int players, int localActor = 1)
         {
             IsConnected = true;
             CurrentRoom = new Room();
-            LocalPlayer = new Player(1);
-            for (int actor = 1; actor <= players; actor++) CurrentRoom.Players[actor] = actor == 1 ? LocalPlayer : new Player(actor);
+            LocalPlayer = new Player(localActor);
+            for (int actor = 1; actor <= players; actor++) CurrentRoom.Players[actor] = actor == localActor ? LocalPlayer : new Player(actor);
             joinTime = UnityEngine.Time.unscaledTime;
+        }
+
+        /// <summary>Host call: the master client (a remote player here) changes the room's properties.</summary>
+        public static void SetRoomProperties(Hashtable properties)
+        {
+            foreach (var p in properties) CurrentRoom.CustomProperties[p.Key] = p.Value;
         }
 
         /// <summary>Host call: a remote player's client changes that player's properties.</summary>
