@@ -58,6 +58,7 @@ public class ItemTests : GameTest
         Run(4);
         Assert.Equal(100, player.wandMana);
 
+        Random.InitState(1); // the scatter's wobble: seeded, so no spell turns down into the ground
         Tap(KeyCode.Mouse0);
         Run(0.3f);
         Assert.Equal(15, Projectiles());

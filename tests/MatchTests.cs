@@ -84,10 +84,12 @@ public class MatchTests : GameTest
         Run(1.5f);
         Assert.False(scene.loadingScreen.activeSelf);
         Assert.True(scene.map.mapDisplay.activeSelf);
+        Assert.False(scene.map.pin.gameObject.activeSelf);
         if (pin)
         {
             Input.mousePosition = new Vector3(1120, 630, 0);
             Tap(KeyCode.Mouse0);
+            Assert.True(scene.map.pin.gameObject.activeSelf);
         }
 
         Run(19.4f);
