@@ -17,6 +17,7 @@ public class CircleScript : MonoBehaviour
 
     private Vector2 lastPoints;
     private PhotonView view;
+    private Coroutine stormDamage;
 
     private CircleTimeDisplay circleTimeDisplay;
 
@@ -121,7 +122,10 @@ public class CircleScript : MonoBehaviour
             if (!CheckIfPlayerIsMe(player))
                 return;
 
-            StartCoroutine(PlayerInStorm(col.gameObject));
+            if (stormDamage != null)
+                StopCoroutine(stormDamage);
+
+            stormDamage = StartCoroutine(PlayerInStorm(col.gameObject));
         }
     }
 

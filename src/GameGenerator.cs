@@ -83,7 +83,7 @@ public class GameGenerator : MonoBehaviour
         ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable() { { "room_seed", randomSeed } };
         PhotonNetwork.CurrentRoom.SetCustomProperties(roomProps);
 
-        GetRoomSeed();
+        SetRandomSeed(randomSeed, "");
 
         if (!view)
             view = GetComponent<PhotonView>();

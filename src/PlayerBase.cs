@@ -557,7 +557,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
                 }
             } else {
                 if ( activeWand.subType == WandSubType.Auto ) { // if we're firing a ton of projectile
-                    StartCoroutine(AutoCast(activeWand));
+                    if ( !casting ) { StartCoroutine(AutoCast(activeWand)); }
                 } else { // if we're charging up projectiles
                     StartCoroutine(ChargeCast(activeWand));
                 }
@@ -575,11 +575,13 @@ public class PlayerBase : MonoBehaviourPunCallbacks
     }
 
     IEnumerator AutoCast(Wand wand) {
+        casting = true;
         StartCoroutine(CastSpell(wand));
         while ( autoFire && wandMana > 0 ) {
             yield return new WaitForSeconds(.25f);
             StartCoroutine(CastSpell(wand));
         }
+        casting = false;
         yield return null;
     }
 
@@ -1056,7 +1058,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
             activeItemNum = lastItemNum;
             NewActiveItem (inventory [activeItemNum]);
             SetActiveItem();
-            item = activeItem;
+            if (item == builderWand) { item = activeItem; }
             if (item == null) {
                 return;
             }

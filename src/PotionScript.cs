@@ -250,6 +250,7 @@ public class PotionScript : ItemScript
             // The whole stack fits, so this object goes away. Offline it is destroyed at once;
             // online only the master client destroys the networked object.
             pScript.stackNumber += this.stackNumber;
+            this.isActive = false;
 
             if (PhotonNetwork.IsConnected)
             {
@@ -298,7 +299,7 @@ public class PotionScript : ItemScript
         //if there was already something there, throw it away so it can slurp
         if (itemToDrop)
         {
-            if (photonView && PhotonNetwork.IsConnected)
+            if (localPlayer && photonView && PhotonNetwork.IsConnected)
             {
                 if (!playerBase.activeItem.GetComponent<ItemScript>().stackable)
                 {

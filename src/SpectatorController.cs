@@ -8,6 +8,7 @@ public class SpectatorController : MonoBehaviour
 {
     private BasicCameraBehaviour basicCameraBehaviour;
     private GameObject player;
+    private GameObject spectatedPlayer;
 
     private bool localPlayerFound = false;
 
@@ -121,11 +122,11 @@ public class SpectatorController : MonoBehaviour
     {
         if (playerTransform)
         {
-            if (player)
+            if (spectatedPlayer)
             {
-                player.GetComponent<PlayerBase>().SetSpectating(false); // Not spectating anymore.
+                spectatedPlayer.GetComponent<PlayerBase>().SetSpectating(false); // Not spectating anymore.
             }
-            player = playerTransform.gameObject;
+            spectatedPlayer = playerTransform.gameObject;
             PlayerBase playerBase = playerTransform.GetComponent<PlayerBase>();
             playerBase.SetSpectating(true); // Set as spectator.
             currentSpectaingPlayerViewID = playerBase.photonView.ViewID;

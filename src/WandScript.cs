@@ -139,7 +139,7 @@ public class WandScript : ItemScript
         // Drops the item already held before the wand takes its place as activeItem.
         if (playerBase.activeItem != null)
         {
-            if (photonView && PhotonNetwork.IsConnected)
+            if (photonView && PhotonNetwork.IsConnected && playerBase.photonView.IsMine)
             {
                 PhotonDebugger.IncrementNumberOfMessages("drop wand");
                 // Sends -1 as the view ID when the held item has no PhotonView.
@@ -410,7 +410,7 @@ public class WandScript : ItemScript
     {
         // Child 0 serves as both the first aura and the spell origin, so it needs a
         // ParticleSystem.
-        if (!transform.GetChild(0)) { return; }
+        if (transform.childCount == 0) { return; }
         if (!transform.GetChild(0).GetComponent<ParticleSystem>()) { return; }
 
         magicOrigin = transform.GetChild(0);

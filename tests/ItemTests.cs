@@ -34,19 +34,30 @@ public class ItemTests : GameTest
     }
 
     [Fact]
-    public void PickUpWandFromAnotherClientPutsTheWandInThatPlayersHand()
+    public void PickUpFromAnotherClientPutsTheItemInThatPlayersHandAndDropsTheHeldOneWithoutSendingADrop()
     {
         JoinRoom(2);
         IslandScene scene = Quiet();
         PlayerBase remote = SpawnRemote(2, new Vector3(5, 1, 0));
-        GameObject wand = PhotonNetwork.Instantiate(scene.wandPrefabs[0].name, new Vector3(0, 1, 10), Quaternion.identity);
-        int wandID = wand.GetPhotonView().ViewID;
+        GameObject ReceivePickUp(GameObject prefab, string method)
+        {
+            GameObject item = PhotonNetwork.Instantiate(prefab.name, new Vector3(0, 1, 10), Quaternion.identity);
+            int itemID = item.GetPhotonView().ViewID;
+            PhotonNetwork.ReceiveRpc(2, itemID, method, 2, itemID);
+            return item;
+        }
 
-        PhotonNetwork.ReceiveRpc(2, wandID, "PickUpWand", 2, wandID);
-
+        GameObject wand = ReceivePickUp(scene.wandPrefabs[0], "PickUpWand");
         Assert.Same(remote.rightHand, wand.transform.parent);
         Assert.Same(wand, remote.activeItem);
         Assert.Contains(wand, remote.inventory);
+
+        GameObject second = ReceivePickUp(scene.wandPrefabs[1], "PickUpWand");
+        GameObject potion = ReceivePickUp(scene.potionPrefabs[0], "PickUpOrAddPotion");
+        Assert.Same(potion, remote.activeItem);
+        Assert.Null(wand.transform.parent);
+        Assert.Null(second.transform.parent);
+        Assert.False(Sent("Drop")); // the picker's own client sends the drop
     }
 
     [Fact]
@@ -105,7 +116,13 @@ public class ItemTests : GameTest
         PlayerBase player = Spawn(scene, new Vector3(0, 1, 0));
         PickUp(player, scene.wandPrefabs[3]);
         Run(4);
-        Hold(KeyCode.Mouse0, 1);
+        Input.Press(KeyCode.Mouse0);
+        Run(0.3f);
+        player.AnimCast(); // the animator calls it again while it plays in auto mode
+        player.AnimCast();
+        Run(0.7f);
+        Input.Release(KeyCode.Mouse0);
+        Frame();
         Assert.InRange(Projectiles(), 4, 5);
         Run(0.3f);
         int fired = Projectiles();
@@ -250,6 +267,7 @@ public class ItemTests : GameTest
         Tap(KeyCode.Alpha2);
         GameObject potion = PickUp(player, scene.potionPrefabs[0]);
         Assert.Same(player.rightHand, wand.transform.parent);
+        Tap(KeyCode.Q);
         player.playerHealth = 0;
         Frame();
         Assert.Null(wand.transform.parent);

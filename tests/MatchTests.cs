@@ -210,6 +210,8 @@ public class MatchTests : GameTest
         PlayerBase second = SpawnRemote(2, new Vector3(5, 1, 0));
         PlayerBase third = SpawnRemote(3, new Vector3(10, 1, 0));
         GameObject wand = PickUp(local, scene.wandPrefabs[0]);
+        SpectatorController spectator = Object.FindObjectOfType<SpectatorController>();
+        Assert.True(spectator.IsCurrentlyPlaying());
 
         PhotonNetwork.ReceiveRpc(2, 1001, "ProjectileHit", 9, 1001, 2002, 150);
         Assert.True(Sent("RPC PlayerDefeated OthersBuffered view 1001 (1001, 2002)"));
@@ -221,6 +223,7 @@ public class MatchTests : GameTest
         Run(3.1f);
         Assert.False(local);
         Assert.True(second.IsSpectating());
+        Assert.False(spectator.IsCurrentlyPlaying());
         Assert.Equal(new[] { false, true, false }, scene.canvases.Select(c => c.activeSelf));
         Vector3 toTarget = (second.transform.position - Camera.main.transform.position).normalized;
         Assert.True(Vector3.Dot(Camera.main.transform.forward, toTarget) > 0.99f);

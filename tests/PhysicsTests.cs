@@ -95,6 +95,14 @@ public class PhysicsTests : GameTest
         Run(3);
         Assert.False(player.inStorm);
         Assert.Equal(health, player.playerHealth);
+
+        foreach (float z in new[] { 20f, -20f, 20f }) // out, back in and out again within a frame each
+        {
+            player.transform.position += new Vector3(0, 0, z);
+            Frame();
+        }
+        Run(3);
+        Assert.InRange(health - player.playerHealth, 2, 3);
     }
 
     [Fact]

@@ -165,6 +165,7 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.Run(this, routine);
+        public void StopCoroutine(Coroutine routine) => routine.done = true;
     }
 
     public class Transform : Component, IEnumerable
