@@ -50,12 +50,12 @@ public class AnimationWheel : MonoBehaviour
 
 	public void DisplayName(Transform obj)
 	{
-		obj.GetChild(0).gameObject.SetActive(value: true);
+		obj.GetChild(0).gameObject.SetActive(true);
 	}
 
 	public void HideName(Transform obj)
 	{
-		obj.GetChild(0).gameObject.SetActive(value: false);
+		obj.GetChild(0).gameObject.SetActive(false);
 	}
 
 	public void ActivateEmote(int emoteNum)
@@ -74,19 +74,19 @@ public class AnimationWheel : MonoBehaviour
 
 	private void GetLocalPlayer()
 	{
-		GameObject[] array = GameObject.FindGameObjectsWithTag("Player");
+		GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
 		// No break, so the last match wins; while offline or without a photonView, any tagged
 		// player qualifies.
-		foreach (GameObject gameObject in array)
+		foreach (GameObject playerObj in players)
 		{
-			PlayerBase component = gameObject.GetComponent<PlayerBase>();
-			if ((bool)component.photonView && component.photonView.IsMine && PhotonNetwork.IsConnected)
+			PlayerBase player = playerObj.GetComponent<PlayerBase>();
+			if (player.photonView && player.photonView.IsMine && PhotonNetwork.IsConnected)
 			{
-				myPlayer = component;
+				myPlayer = player;
 			}
-			else if (!component.photonView || !PhotonNetwork.IsConnected)
+			else if (!player.photonView || !PhotonNetwork.IsConnected)
 			{
-				myPlayer = component;
+				myPlayer = player;
 			}
 		}
 	}
@@ -101,16 +101,15 @@ public class AnimationWheel : MonoBehaviour
 
 	public void ResetWheel(bool toggle)
 	{
-		GameObject gameObject = base.transform.GetChild(0).gameObject;
+		GameObject wheel = transform.GetChild(0).gameObject;
 		// Flips the wheel's visibility whatever the toggle argument is; toggle only sets the
 		// static flag.
-		bool active = !gameObject.activeInHierarchy;
-		gameObject.SetActive(active);
+		wheel.SetActive(!wheel.activeInHierarchy);
 		if (emoteTexts.Count > 0)
 		{
 			for (int i = 0; i < emoteTexts.Count; i++)
 			{
-				emoteTexts[i].SetActive(value: false);
+				emoteTexts[i].SetActive(false);
 			}
 		}
 		toggleWheel = toggle;
