@@ -9,6 +9,6 @@ public class BeamProjectile : Projectile
 	private void Update()
 	{
 		// Spins 180 degrees per second about local Z, one turn every two seconds.
-		base.transform.Rotate(Vector3.forward * Time.deltaTime * 180f);
+		transform.Rotate(Vector3.forward * Time.deltaTime * 180f);
 	}
 }

@@ -22,7 +22,7 @@ public class BuildWandRandomizer : MonoBehaviour
 	private void Start()
 	{
 		isActive = false;
-		buildWandMat = base.GetComponent<MeshRenderer>().material;
+		buildWandMat = GetComponent<MeshRenderer>().material;
 		h = 0f;
 	}
 
@@ -30,10 +30,10 @@ public class BuildWandRandomizer : MonoBehaviour
 	{
 		// A wand tagged "Builder Wand" cycles while its renderer is enabled; any other object
 		// cycles only while the static isActive is set.
-		if ((isActive && base.gameObject.tag != "Builder Wand") || (base.GetComponent<MeshRenderer>().enabled && base.gameObject.tag == "Builder Wand"))
+		if ((isActive && gameObject.tag != "Builder Wand") || (GetComponent<MeshRenderer>().enabled && gameObject.tag == "Builder Wand"))
 		{
 			buildWandMat.SetColor("_EmissionColor", Color.HSVToRGB(h, 1f, 1f));
-			if ((bool)display)
+			if (display)
 			{
 				display.color = Color.HSVToRGB(h, 1f, 1f);
 			}
