@@ -18,8 +18,7 @@ public class TutorialIsland : MonoBehaviour
     public void ActivateText(int prompt) {
         for (int i = 0; i < prompts.Count; i++)
         {
-            bool promtIsActive = (i == prompt);
-            prompts[i].SetActive(promtIsActive);
+            prompts[i].SetActive(i == prompt);
         }
 
         if (prompt == 1)
