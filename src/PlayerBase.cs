@@ -1094,7 +1094,7 @@ public class PlayerBase : MonoBehaviourPunCallbacks
         activeItem = null;
 
         WandScript wandScript = item.GetComponent<WandScript>();
-        PotionScript potionScipt = item.GetComponent<PotionScript>();
+        PotionScript potionScript = item.GetComponent<PotionScript>();
         if ( wandScript ) { wandScript.HideParticleEffects(); }
         
         //-- Photon start --//
@@ -1116,8 +1116,8 @@ public class PlayerBase : MonoBehaviourPunCallbacks
                 if ( wandScript ) {
                     wandScript.AddForceToItem(forceMagnitude, newDirection);
                 }
-                if ( potionScipt ) {
-                    potionScipt.AddForceToItem(forceMagnitude, newDirection);
+                if ( potionScript ) {
+                    potionScript.AddForceToItem(forceMagnitude, newDirection);
                 }
             }
 

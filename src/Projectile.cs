@@ -45,9 +45,9 @@ public class Projectile : MonoBehaviour
         }
 
         //check players
-        foreach(GameObject playerOj in GameObject.FindGameObjectsWithTag("Player"))
+        foreach(GameObject playerObj in GameObject.FindGameObjectsWithTag("Player"))
         {
-            PhotonView photonView = playerOj.GetComponent<PhotonView>();
+            PhotonView photonView = playerObj.GetComponent<PhotonView>();
 
             if (photonView && photonView.IsMine)
             {
@@ -149,15 +149,15 @@ public class Projectile : MonoBehaviour
     {
         int playerActorNumber = PhotonNetwork.IsConnected ? PhotonNetwork.LocalPlayer.ActorNumber : 1;
 
-        GameObject[] projects = GameObject.FindGameObjectsWithTag("Projectile");
+        GameObject[] projectiles = GameObject.FindGameObjectsWithTag("Projectile");
         //3 players, 500 projectiles each, player 1: 1 - 500, player 2: 501 - 1000, player 3: 1001 - 1500
         for (int i = (playerActorNumber - 1) * 500 + 1; i < (playerActorNumber - 1) * 500 + 500; i++)
         {
             bool matchFound = false;
 
-            for(int j = 0; j < projects.Length; j++)
+            for(int j = 0; j < projectiles.Length; j++)
             {
-                if (projects[j].name == i.ToString())
+                if (projectiles[j].name == i.ToString())
                 {
                     matchFound = true;
                     break;

@@ -18,7 +18,7 @@ public class SpectatorController : MonoBehaviour
     /// Photon view ID of the player the camera follows, used to find its place in playerObjs when
     /// cycling.
     /// </summary>
-    private int currentSpectaingPlayerViewID;
+    private int currentSpectatingPlayerViewID;
 
     private void Start()
     {
@@ -62,7 +62,7 @@ public class SpectatorController : MonoBehaviour
                 {
                     if (player.photonView)
                     {
-                        if (player.photonView.ViewID == currentSpectaingPlayerViewID)
+                        if (player.photonView.ViewID == currentSpectatingPlayerViewID)
                         {
                             // We found the correct player, spectate the previous player.
                             if (previousPlayer)
@@ -91,7 +91,7 @@ public class SpectatorController : MonoBehaviour
                 {
                     if (player.photonView)
                     {
-                        if (player.photonView.ViewID == currentSpectaingPlayerViewID)
+                        if (player.photonView.ViewID == currentSpectatingPlayerViewID)
                         {
                             // Example: with 4 players, index 3 wraps to index 0.
                             if (playerObjs.Length - 1 != i)
@@ -129,7 +129,7 @@ public class SpectatorController : MonoBehaviour
             spectatedPlayer = playerTransform.gameObject;
             PlayerBase playerBase = playerTransform.GetComponent<PlayerBase>();
             playerBase.SetSpectating(true); // Set as spectator.
-            currentSpectaingPlayerViewID = playerBase.photonView.ViewID;
+            currentSpectatingPlayerViewID = playerBase.photonView.ViewID;
 
             basicCameraBehaviour.ChangeCameraTarget(playerTransform);
         }

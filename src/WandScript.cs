@@ -279,13 +279,13 @@ public class WandScript : ItemScript
         }
 
         // Runs after the rarity switch, though speed reads only rarity and type.
-        SetSpeelSpeed();
+        SetSpellSpeed();
     }
 
     /*
-    *Info: This method sets the default spell velocity based on ratiry and type of wand.
+    *Info: This method sets the default spell velocity based on rarity and type of wand.
     */
-    private void SetSpeelSpeed()
+    private void SetSpellSpeed()
     {
         // Single wands get one fixed speed; Orb wands start at their max, Burst and Beam at their
         // min.
