@@ -209,6 +209,6 @@ public class StartMatch : MonoBehaviour
 
     private Vector3 GetSpawnPointFromMapPoint(Vector2 mapPoint)
     {
-        return (Vector3)(mapPoint);
+        return mapPoint;
     }
 }

@@ -106,7 +106,7 @@ public class EditorAndSceneryTests : GameTest
     [Fact]
     public void SceneryEffectsChangeWhatTheyChangeAfterAFewFrames()
     {
-        SceneManager.LoadScene("GameIsland");
+        SceneManager.LoadScene(Island.SceneName);
         GameObject Make(string name, params System.Type[] types)
         {
             var g = new GameObject(name, typeof(MeshRenderer));
