@@ -81,8 +81,8 @@ public static class Island
         return entry;
     }
 
-    /// <summary>Loads the island scene; with match false it leaves out the generator, the match start and the storm.</summary>
-    /// <summary>Online, roomSeed goes out from the launcher first, as the island's generator reads it from the room.</summary>
+    /// <summary>Loads the island scene; with match false it leaves out the generator, the match start and the storm.
+    /// Online, roomSeed goes out from the launcher first, as the island's generator reads it from the room.</summary>
     public static IslandScene Load(bool match = true, int? roomSeed = null, string sceneName = SceneName)
     {
         LayerMask.DefineLayer(8, "Environment");
